@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using System.Xml.Serialization;
-using ATStocks;
 using Xunit;
 
 namespace ATStocks.Tests
